@@ -1,0 +1,12 @@
+using System;
+
+namespace FeedChaser_core
+{
+	/// <summary>
+	/// Raised with the channel being refreshed.
+	/// </summary>
+	public delegate void RefreshingEventHandler(int channelID);
+	public delegate void RefreshingFailedEventHandler(Exception e);
+	public delegate void RefreshingDoneEventHandler();
+	public delegate void NewItemArrivedEventHandler(int channelID);
+}
