@@ -1,7 +1,5 @@
 namespace FeedChaser_core
 {
-    using QuaroRa;
-    using QuaroRa.Dialogs;
     using System;
     using System.Collections;
     using System.IO;

@@ -666,7 +666,7 @@ namespace FeedChaser_WM
             NO.InitialDuration = 5;
             NO.Visible = true;
 
-            if (LED.Count >= 0) LED.SetLedStatus(0, (uint)2);
+            if (LED.Count >= 0) LED.SetLedStatus(0, (short)2);
 
             SB.Text = LanguageManager.GetText("New items arrived!");
         }
@@ -1073,7 +1073,7 @@ namespace FeedChaser_WM
             lastChannelIDnewItem = -1;
 
             // This is the same LED index that NotifyNewItems sets, now given status 0.
-            if (LED.Count >= 0) LED.SetLedStatus(0, (uint)0);
+            if (LED.Count >= 0) LED.SetLedStatus(0, (short)0);
             Activate();
         }
 

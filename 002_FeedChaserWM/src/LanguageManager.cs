@@ -78,7 +78,7 @@ namespace FeedChaser_WM
             try
             {
                 id = -1;
-                if (FeedChaser_core.ConfigManager.MyLanguage != FeedChaser_core.ConfigManager.Language.enUS)
+                if (FeedChaser_core.ConfigManager.MyLanguage != FeedChaser_core.ConfigManager.Language.English)
                 {
                     for (int t = 0; t < langEN.Count; t++)
                     {
@@ -96,15 +96,15 @@ namespace FeedChaser_WM
                 if (id == -1)
                     return englishtext.Replace("<WEBSITE>", GetWebsite());
 
-                if (FeedChaser_core.ConfigManager.MyLanguage == FeedChaser_core.ConfigManager.Language.deDE)
+                if (FeedChaser_core.ConfigManager.MyLanguage == FeedChaser_core.ConfigManager.Language.German)
                     text = (string)langDE[id];
-                if (FeedChaser_core.ConfigManager.MyLanguage == FeedChaser_core.ConfigManager.Language.frFR)
+                if (FeedChaser_core.ConfigManager.MyLanguage == FeedChaser_core.ConfigManager.Language.French)
                     text = (string)langFR[id];
-                if (FeedChaser_core.ConfigManager.MyLanguage == FeedChaser_core.ConfigManager.Language.nlNL)
+                if (FeedChaser_core.ConfigManager.MyLanguage == FeedChaser_core.ConfigManager.Language.Dutch)
                     text = (string)langNL[id];
-                if (FeedChaser_core.ConfigManager.MyLanguage == FeedChaser_core.ConfigManager.Language.esES)
+                if (FeedChaser_core.ConfigManager.MyLanguage == FeedChaser_core.ConfigManager.Language.Spanish)
                     text = (string)langES[id];
-                if (FeedChaser_core.ConfigManager.MyLanguage == FeedChaser_core.ConfigManager.Language.itIT)
+                if (FeedChaser_core.ConfigManager.MyLanguage == FeedChaser_core.ConfigManager.Language.Italian)
                     text = (string)langIT[id];
             }
             catch (Exception)
@@ -126,17 +126,17 @@ namespace FeedChaser_WM
             {
                 switch (FeedChaser_core.ConfigManager.MyLanguage)
                 {
-                    case FeedChaser_core.ConfigManager.Language.deDE:
+                    case FeedChaser_core.ConfigManager.Language.German:
                         return "http://reseller-de.example/" + FeedChaser_core.ConfigManager.prodid_PL;
-                    case FeedChaser_core.ConfigManager.Language.frFR:
+                    case FeedChaser_core.ConfigManager.Language.French:
                         return "http://reseller-fr.example/" + FeedChaser_core.ConfigManager.prodid_PL;
-                    case FeedChaser_core.ConfigManager.Language.itIT:
+                    case FeedChaser_core.ConfigManager.Language.Italian:
                         return "http://reseller-it.example/" + FeedChaser_core.ConfigManager.prodid_PL;
-                    case FeedChaser_core.ConfigManager.Language.esES:
+                    case FeedChaser_core.ConfigManager.Language.Spanish:
                         return "http://reseller-es.example/" + FeedChaser_core.ConfigManager.prodid_PL;
-                    case FeedChaser_core.ConfigManager.Language.nlNL:
+                    case FeedChaser_core.ConfigManager.Language.Dutch:
                         return "http://reseller-nl.example/" + FeedChaser_core.ConfigManager.prodid_PL;
-                    case FeedChaser_core.ConfigManager.Language.enUS:
+                    case FeedChaser_core.ConfigManager.Language.English:
                         return "http://reseller.example/" + FeedChaser_core.ConfigManager.prodid_PL;
                     default:
                         return "http://reseller-de.example/" + FeedChaser_core.ConfigManager.prodid_PL;
@@ -144,7 +144,7 @@ namespace FeedChaser_WM
             }
             // The vendor site has only a German variant, so every other language gets the default
             // address.
-            if (FeedChaser_core.ConfigManager.MyLanguage == FeedChaser_core.ConfigManager.Language.deDE)
+            if (FeedChaser_core.ConfigManager.MyLanguage == FeedChaser_core.ConfigManager.Language.German)
                 return "http://www.vendor-de.example";
             else
                 return "http://www.vendor.example";

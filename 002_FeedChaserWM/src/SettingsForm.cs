@@ -63,13 +63,13 @@ namespace FeedChaser_WM
 
 		private void PB_DE_Click(object sender, System.EventArgs e)
 		{
-			ConfigManager.MyLanguage=ConfigManager.Language.DE;
+			ConfigManager.MyLanguage=ConfigManager.Language.German;
 			LocalizeForm();
 		}
 
 		private void PB_english_Click(object sender, System.EventArgs e)
 		{
-			ConfigManager.MyLanguage=ConfigManager.Language.EN;
+			ConfigManager.MyLanguage=ConfigManager.Language.English;
 			LocalizeForm();
 		}
 
@@ -135,25 +135,25 @@ namespace FeedChaser_WM
 
 		private void PB_ES_Click(object sender, System.EventArgs e)
 		{
-			ConfigManager.MyLanguage=ConfigManager.Language.ES;
+			ConfigManager.MyLanguage=ConfigManager.Language.Spanish;
 			LocalizeForm();
 		}
 
 		private void PB_FR_Click(object sender, System.EventArgs e)
 		{
-			ConfigManager.MyLanguage=ConfigManager.Language.FR;
+			ConfigManager.MyLanguage=ConfigManager.Language.French;
 			LocalizeForm();
 		}
 
 		private void PB_IT_Click(object sender, System.EventArgs e)
 		{
-			ConfigManager.MyLanguage=ConfigManager.Language.IT;
+			ConfigManager.MyLanguage=ConfigManager.Language.Italian;
 			LocalizeForm();
 		}
 
 		private void PB_NL_Click(object sender, System.EventArgs e)
 		{
-			ConfigManager.MyLanguage=ConfigManager.Language.NL;
+			ConfigManager.MyLanguage=ConfigManager.Language.Dutch;
 			LocalizeForm();
 		}
 

@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using System.Media;
+
+namespace MASPware
+{
+    /// <summary>
+    /// Plays a WAV sound. A machine without a sound device plays nothing.
+    /// </summary>
+    public class Sound
+    {
+        private readonly SoundPlayer player;
+
+        public Sound(Stream wav)
+        {
+            player = new SoundPlayer(wav);
+        }
+
+        public void Play()
+        {
+            try
+            {
+                player.Play();
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}
