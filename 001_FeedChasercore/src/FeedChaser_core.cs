@@ -876,6 +876,7 @@ namespace FeedChaser_core
                 for (int i = 0; i < newitems.Count; i++)
                 {
                     Item item = (Item)newitems[i];
+                    LoadImages(item);
                     // Items that match a stored item under Item.Equals carry over their unread
                     // state. Anything unmatched is flagged as new. The stored list is replaced as
                     // a whole further down, so stored items that are missing from the feed are
