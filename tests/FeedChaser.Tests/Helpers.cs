@@ -200,7 +200,9 @@ namespace FeedChaser.Tests
         public static bool Press(Form form, string button)
         {
             Button target = Controls(form).OfType<Button>().FirstOrDefault(b => b.Visible && b.Text.Replace("&", "") == button);
-            if (target != null) form.BeginInvoke((MethodInvoker)delegate { target.PerformClick(); });
+            // OnClick, not PerformClick: a window that is shown but not yet mapped ignores PerformClick.
+            MethodInfo click = typeof(Button).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (target != null) form.BeginInvoke((MethodInvoker)delegate { click.Invoke(target, new object[] { EventArgs.Empty }); });
             return target != null;
         }
 
@@ -228,7 +230,7 @@ namespace FeedChaser.Tests
             OnForm(form =>
             {
                 string demo = FeedChaser_WM.LanguageManager.GetText("You are using the demoversion of MASPware FeedChaser. Loading and saving is disabled. To enable, please buy a valid unlock/registration key.");
-                if (Message(form) == demo && !DemoNotices.Contains(form) && Press(form, "OK")) lock (DemoNotices) DemoNotices.Add(form);
+                if (Message(form) == demo && Press(form, "OK")) lock (DemoNotices) DemoNotices.Add(form);
                 return null;
             }, int.MaxValue, stop.Token);
         }
