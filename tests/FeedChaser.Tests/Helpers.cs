@@ -21,7 +21,6 @@ namespace FeedChaser.Tests
         private readonly HttpListener listener = new HttpListener();
         public string Url;
         public string Body = "";
-        public byte[] Bytes;
         public string User, Password;
         public int Requests;
 
@@ -64,7 +63,7 @@ namespace FeedChaser.Tests
                     ctx.Response.Close();
                     continue;
                 }
-                byte[] data = Bytes ?? Encoding.UTF8.GetBytes(Body);
+                byte[] data = Encoding.UTF8.GetBytes(Body);
                 ctx.Response.ContentLength64 = data.Length;
                 ctx.Response.OutputStream.Write(data, 0, data.Length);
                 ctx.Response.Close();
