@@ -211,7 +211,7 @@ namespace FeedChaser.Tests
 
             a.LastRefresh = DateTime.Now;
             Window.Refresh();
-            Assert.Equal(DateTime.Now.ToShortTimeString() + ", 3 Items, 1 New, 2 Unread", Control<Label>("SB").Text);
+            Assert.Equal(a.LastRefresh.ToShortTimeString() + ", 3 Items, 1 New, 2 Unread", Control<Label>("SB").Text);
         }
 
         [Fact]
