@@ -179,14 +179,14 @@ namespace FeedChaser.Tests
         }
 
         /// <summary>Presses the button labelled <paramref name="button"/> on the next window showing one, giving the window's message.</summary>
-        public static Task<string> Answer(string button, Func<string, bool> message = null, int milliseconds = 30000, CancellationToken cancel = default(CancellationToken))
+        public static Task<string> Answer(string button, Func<string, bool> message = null)
         {
             return OnForm(form =>
             {
                 string text = Message(form);
                 if (message != null && !message(text)) return null;
                 return Press(form, button) ? text : null;
-            }, milliseconds, cancel);
+            });
         }
 
         /// <summary>A message box's text, or another window's title.</summary>
