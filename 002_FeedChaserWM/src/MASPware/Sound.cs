@@ -5,7 +5,7 @@ using System.Media;
 namespace MASPware
 {
     /// <summary>
-    /// Plays a WAV sound. A machine without a sound device plays nothing.
+    /// Plays a WAV sound. A machine without a sound device plays nothing (under Mono, given ALSA's null device; see README).
     /// </summary>
     public class Sound
     {
