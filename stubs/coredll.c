@@ -86,8 +86,6 @@ typedef struct {
     int32_t TotalCycleTime, OnTime, OffTime, MetaCycleOn, MetaCycleOff;
 } NLED_SETTINGS_INFO;
 
-static int32_t led_state;
-
 int NLedGetDeviceInfo(short nID, NLED_COUNT_INFO *output)
 {
     if (nID != 0 || output == NULL)
@@ -101,8 +99,7 @@ int NLedSetDevice(short nID, NLED_SETTINGS_INFO *settings)
     static const char *names[] = { "off", "on", "blink" };
     if (nID != 2 || settings == NULL || settings->LedNum != 0 || settings->OffOnBlink < 0 || settings->OffOnBlink > 2)
         return 0;
-    led_state = settings->OffOnBlink;
-    fprintf(stderr, "LED %u: %s\n", settings->LedNum, names[led_state]);
+    fprintf(stderr, "LED %u: %s\n", settings->LedNum, names[settings->OffOnBlink]);
     fflush(stderr);
     return 1;
 }
