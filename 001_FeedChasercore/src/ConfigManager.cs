@@ -278,6 +278,7 @@ namespace FeedChaser_core
         /// </summary>
         public static bool SaveConfigData(string path, string dbfilename)
         {
+            StreamWriter r = null;
             try
             {
                 //Setup Path
@@ -285,7 +286,7 @@ namespace FeedChaser_core
                     path = path + "/";
 
                 //Open File
-                StreamWriter r = new StreamWriter(path + dbfilename, false);
+                r = new StreamWriter(path + dbfilename, false);
 
                 //Write Header
                 r.WriteLine("'MASPware FeedChaser Configuration'");
@@ -330,6 +331,8 @@ namespace FeedChaser_core
                 return true;
 
             }catch(Exception){
+                // The file is closed even so; flushing what is left may fail again.
+                if (r != null) try { r.Close(); } catch (Exception) { }
                 return false;
             }
         }
@@ -352,6 +355,7 @@ namespace FeedChaser_core
             if (dbpath.Substring(dbpath.Length - 1, 1).CompareTo("/") != 0)
                 dbpath = dbpath + "/";
 
+            StreamReader server = null;
             try
             {
                 if (File.Exists(path + dbfilename))
@@ -361,7 +365,7 @@ namespace FeedChaser_core
                     firststart = false;
 
                     //Open config file
-                    StreamReader server = new StreamReader(path + dbfilename);
+                    server = new StreamReader(path + dbfilename);
                     
 
                     //Data structure
@@ -452,6 +456,7 @@ namespace FeedChaser_core
 
             }catch(Exception){
                 // An I/O or other unexpected error is reported as false and not as a first start.
+                if (server != null) server.Close();
                 firststart = false;
                 return false;
             }

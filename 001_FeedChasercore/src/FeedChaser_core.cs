@@ -372,7 +372,10 @@ namespace FeedChaser_core
                             {
                                 channel.ManualRefreshNow = false;
                                 if (RefreshingEvent != null) RefreshingEvent(i);
-                                channel.Refresh();
+                                // Refresh returns a parse error instead of throwing it; it is thrown
+                                // here so that the catch below reports it as a failed refresh.
+                                Exception failure = channel.Refresh();
+                                if (failure != null) throw failure;
                                 if ((channel.NewItemsAvailable == true) && (channel.NotifyOnNew == true))
                                 {
                                     // Only the index of the last channel with new items is
@@ -421,12 +424,13 @@ namespace FeedChaser_core
             // The list is rebuilt from scratch. A missing file is not an error and leads to the
             // default channel below.
             channels = new ArrayList();
+            StreamReader file = null;
             try
             {
                 // Import alter Datenbank
                 if (File.Exists(filename))
                 {
-                    StreamReader file = new StreamReader(filename);
+                    file = new StreamReader(filename);
                     string delimStr = ";";
                     string[] line;
                     string textline = file.ReadLine();
@@ -508,7 +512,9 @@ namespace FeedChaser_core
                 allok = true;
             }
             catch (Exception)
-            {}
+            {
+                if (file != null) file.Close();
+            }
 
             return allok;
         }
@@ -519,10 +525,11 @@ namespace FeedChaser_core
         public static bool SaveDatabase(string filename)
         {
             if (ConfigManager.IsRegistered == false) return true;
+            StreamWriter file = null;
             try
             {
                 // Speichere mal eben Datenbank
-                StreamWriter file = new StreamWriter(filename, false);
+                file = new StreamWriter(filename, false);
 
                 // The header is quoted so that LoadDatabase, which trims quotes from the first
                 // field, matches it exactly.
@@ -544,6 +551,8 @@ namespace FeedChaser_core
             }
             catch (Exception)
             {
+                // The file is closed even so; flushing what is left may fail again.
+                if (file != null) try { file.Close(); } catch (Exception) { }
                 return false;
             }
         }
@@ -713,24 +722,24 @@ namespace FeedChaser_core
             ArrayList newitems = new ArrayList();
 
             Item newitem = null;
+            HttpWebResponse response = null;
 
             try
             {
 
                 string protocol = "";
                 string url = URL;
-                // The scheme is rebuilt from the URL. Any URL that contains "https" anywhere is
-                // requested over https, and every other URL is requested over http.
-                if (url.IndexOf("https") >= 0) protocol = "https://";
+                // The scheme is rebuilt from the URL. A URL that starts with "https://", in any
+                // case, is requested over https, and every other URL is requested over http.
+                if (url.StartsWith("https://", StringComparison.OrdinalIgnoreCase)) protocol = "https://";
                 else protocol = "http://";
-                url = url.Replace("https://", "");
-                url = url.Replace("http://", "");
+                if (url.StartsWith(protocol, StringComparison.OrdinalIgnoreCase)) url = url.Substring(protocol.Length);
                 HttpWebRequest http;
                 http = (HttpWebRequest)WebRequest.Create(protocol + url);
                 if (AuthNeeded)
                     http.Credentials = new NetworkCredential(AuthUser, AuthPass);
                 http.Method = "GET";
-                HttpWebResponse response = (HttpWebResponse)http.GetResponse();
+                response = (HttpWebResponse)http.GetResponse();
                 Stream stream = response.GetResponseStream();
                 Encoding enc = Encoding.Default;
                 StreamReader reader = new StreamReader(stream, enc);
@@ -807,11 +816,12 @@ namespace FeedChaser_core
                         xmlr.Read();
                         newitem.Description = xmlr.Value;
                     }
-                    else if ((nodetypeisElement) && (xmlr.Name.Equals("enclosure")))
+                    else if ((nodetypeisElement) && (newitem != null) && (xmlr.Name.Equals("enclosure")))
                     {
-                        newitem.EnclosureURL = xmlr.GetAttribute("url");
-                        newitem.EnclosureType = xmlr.GetAttribute("type");
-                        newitem.EnclosureLength = (int)Int32.Parse(xmlr.GetAttribute("length"));
+                        // A missing attribute leaves the empty default; a missing length stays 0.
+                        newitem.EnclosureURL = xmlr.GetAttribute("url") ?? "";
+                        newitem.EnclosureType = xmlr.GetAttribute("type") ?? "";
+                        Int32.TryParse(xmlr.GetAttribute("length"), out newitem.EnclosureLength);
                     }
                     else if ((nodetypeisElement) && (newitem != null) && (xmlr.Name.Equals("pubDate")))
                     {
@@ -876,7 +886,10 @@ namespace FeedChaser_core
                 for (int i = 0; i < newitems.Count; i++)
                 {
                     Item item = (Item)newitems[i];
-                    LoadImages(item);
+                    // A picture that cannot be fetched keeps its address, and the item is still
+                    // stored.
+                    try { LoadImages(item); }
+                    catch (Exception) { }
                     // Items that match a stored item under Item.Equals carry over their unread
                     // state. Anything unmatched is flagged as new. The stored list is replaced as
                     // a whole further down, so stored items that are missing from the feed are
@@ -904,6 +917,12 @@ namespace FeedChaser_core
             catch (XmlException ex)
             {
                 return ex;
+            }
+            finally
+            {
+                // Closing the response also closes its stream, so a failed read or parse does not
+                // keep the connection.
+                if (response != null) response.Close();
             }
             return null;
         }

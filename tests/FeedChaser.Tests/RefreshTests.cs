@@ -23,9 +23,9 @@ namespace FeedChaser.Tests
         public void Refresh_ParsesTheFeedAndMarksOnlyUnseenItemsNew()
         {
             server.Body = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<rss version=\"2.0\"><channel><title>Läuft</title><link>http://feed.test/</link><description>Über alles</description>"
-                + "<image><title>Logo</title><link>http://logo.test/</link></image>"
+                + "<image><title>Logo</title><link>http://logo.test/</link></image><enclosure url=\"http://feed.test/c.mp3\"/>"
                 + "<item><title>Eins</title><link>http://feed.test/1</link><description>Grüße</description><pubDate>Sun, 13 Dec 2026 10:00:00 GMT</pubDate><enclosure url=\"http://feed.test/a.mp3\" type=\"audio/mpeg\" length=\"1234\"/></item>"
-                + "<item><title>Zwei</title><link>http://feed.test/2</link><description>Text</description></item></channel></rss>";
+                + "<item><title>Zwei</title><link>http://feed.test/2</link><description>Text</description><enclosure url=\"http://feed.test/b.mp3\"/></item></channel></rss>";
             Channel channel = new Channel(server.Url);
             Assert.Null(channel.Refresh());
 
@@ -40,6 +40,8 @@ namespace FeedChaser.Tests
             Assert.Equal("http://feed.test/a.mp3", first.EnclosureURL);
             Assert.Equal(1234, first.EnclosureLength);
             Assert.False(((Item)channel.Items[1]).HasPubDate);
+            Assert.Equal("", ((Item)channel.Items[1]).EnclosureType);
+            Assert.Equal(0, ((Item)channel.Items[1]).EnclosureLength);
 
             first.IsUnread = false;
             server.Body = server.Body.Replace("</channel>", "<item><title>Drei</title><link>http://feed.test/3</link><description>Neu</description></item></channel>");
@@ -79,17 +81,23 @@ namespace FeedChaser.Tests
             Assert.IsAssignableFrom<XmlException>(channel.Refresh());
             Assert.Equal(refreshed, channel.LastRefresh);
             Assert.Equal("Kept", ((Item)channel.Items.Cast<Item>().Single()).Title);
+
+            server.Body = "<?xml version=\"1.0\"?>\n<rss><channel><item><title>Cut</item></channel></rss>";
+            for (int i = 0; i < 3; i++) Assert.IsAssignableFrom<XmlException>(channel.Refresh());
+            server.Body = FeedServer.Rss("Again", "Body");
+            Assert.Null(channel.Refresh());
         }
 
         [Fact]
         public void Images_AreFetchedOnceIntoTheDataFolderOrRemoved()
         {
             string picture = server.Url + "pic.png";
-            server.Body = FeedServer.Rss("Picture", "&lt;img src=\"" + picture + "\"&gt; caption");
+            server.Body = FeedServer.Rss("Picture", "&lt;img src=\"" + picture + "\"&gt; caption", "Gone", "&lt;img src=\"http://127.0.0.1:1/gone.png\"&gt;");
             Channel channel = new Channel(server.Url);
-            channel.Refresh();
+            Assert.Null(channel.Refresh());
             string local = Directory.GetFiles(Dir, "img*.png").Single();
             Assert.Equal("<img src=\"file://" + local + "\"> caption", ((Item)channel.Items[0]).Description);
+            Assert.Equal("<img src=\"http://127.0.0.1:1/gone.png\">", ((Item)channel.Items[1]).Description);
             Assert.Equal(3, server.Requests);
 
             channel.Refresh();
@@ -133,8 +141,11 @@ namespace FeedChaser.Tests
             Assert.Equal(0, failures);
             Assert.Equal(0, arrivals);
 
+            server.Body = "<?xml version=\"1.0\"?>\n<rss><channel><item><title>Cut";
+            DataManager.Channel_Add(new Channel(server.Url + "broken") { ManualRefreshNow = true });
+            Assert.True(Pump(() => failures == 1));
             DataManager.Channel_Add(new Channel("http://127.0.0.1:1/") { ManualRefreshNow = true, NotifyOnNew = true });
-            Assert.True(Pump(() => failures > 0));
+            Assert.True(Pump(() => failures > 1));
         }
     }
 }
