@@ -59,13 +59,6 @@ namespace OpenNETCF.Windows.Forms
         public bool ShowLines { get; set; }
         public bool WrapText { get; set; }
 
-        /// <summary>An index past the end, such as 0 on an empty list, selects nothing.</summary>
-        public override int SelectedIndex
-        {
-            get { return base.SelectedIndex; }
-            set { base.SelectedIndex = value < Items.Count ? value : -1; }
-        }
-
         protected override void OnDrawItem(DrawItemEventArgs e)
         {
             if (e.Index < 0 || e.Index >= Items.Count) return;

@@ -269,6 +269,7 @@ namespace FeedChaser_WM {
 				this.DH.Text = LanguageManager.GetText("Edit channel");
 			} else {
 				myChannelID = -1;
+				ReformatAuthentication();
 				this.DH.Text = LanguageManager.GetText("Add channel");
 			}
 		}

@@ -660,7 +660,7 @@ namespace FeedChaser_WM
             }
 
             NO.Text = dlg.ToString();
-            NO.Icon = new Icon(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("FeedChaser_WM._graphics.icon_NO_16x16.ico"), 16, 16);
+            if (NO.Icon == null) NO.Icon = new Icon(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("FeedChaser_WM._graphics.icon_NO_16x16.ico"), 16, 16);
             NO.Caption = "Lumenfield FeedChaser";
             NO.Critical = false;
             NO.InitialDuration = 5;
@@ -832,12 +832,12 @@ namespace FeedChaser_WM
                         c = DataManager.Channel_Get(CB_channel.SelectedIndex);
                     }
 
+                    // This is read before LB.Items.Clear(), so the item the user had selected
+                    // stays selected after the redraw.
+                    int favoriteListBoxIndex = LB.SelectedIndex;
+
                     LB.BeginUpdate();
                     LB.Items.Clear();
-
-                    // This is read after LB.Items.Clear(), so it reflects the list box state after
-                    // clearing and not the item the user had selected before.
-                    int favoriteListBoxIndex = LB.SelectedIndex;
 
                     for (int i = 0; i < c.Items.Count; i++)
                     {
@@ -870,11 +870,10 @@ namespace FeedChaser_WM
                         }
                     }
 
-                    // If the index is out of range, 0 is selected, including on an empty channel
-                    // where no item 0 exists.
+                    // If the index is out of range, 0 is selected; an empty channel selects nothing.
                     if (favoriteListBoxIndex >= 0 && favoriteListBoxIndex < LB.Items.Count)
                         LB.SelectedIndex = favoriteListBoxIndex;
-                    else
+                    else if (LB.Items.Count > 0)
                         LB.SelectedIndex = 0;
 
                     LB.EndUpdate();
@@ -1097,7 +1096,9 @@ namespace FeedChaser_WM
             if (CB_channel.SelectedIndex < 0 || LB.SelectedIndex < 0) return;
             // The viewer is given indices, not objects, so the indices must stay valid while it is
             // open. Refresh afterwards picks up items it marked read.
-            new ItemViewerForm(CB_channel.SelectedIndex, LB.SelectedIndex).ShowDialog();
+            ItemViewerForm viewer = new ItemViewerForm(CB_channel.SelectedIndex, LB.SelectedIndex);
+            viewer.ShowDialog();
+            viewer.Dispose();
             Refresh();
         }
 

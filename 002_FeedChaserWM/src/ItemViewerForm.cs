@@ -126,7 +126,7 @@ namespace FeedChaser_WM
 					content+="<tr bgcolor=#b4b4b4><td><b>"+HtmlEncode(myChannel.Title)+"</b>";
 					if(myChannel.Link.Trim().Length>0)content+="&nbsp;|&nbsp;<a href='"+HtmlEncode(myChannel.Link)+"'>Web</a>";
 					content+="</td></tr>";
-					content+="<tr bgcolor=#b4b4b4><td style='border-bottom: 1px solid #000'><i>"+myChannel.Description+"</i></td></tr>";	
+					content+="<tr bgcolor=#b4b4b4><td style='border-bottom: 1px solid #000'><i>"+HtmlEncode(myChannel.Description)+"</i></td></tr>";	
 					content+="<tr bgcolor=white><td align=right><b>"+"["+(myItemID+1)+"/"+myChannel.Items.Count+"]"+"</b></td></tr>";
 					content+="<tr><td color=white>";
 					content+="<b>"+HtmlEncode(currentItem.Title)+"</b><br>";

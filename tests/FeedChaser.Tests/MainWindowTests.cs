@@ -220,7 +220,7 @@ namespace FeedChaser.Tests
             Channel channel = AddChannel("http://feed.test/c",
                 new Item { Title = "First", Description = "<p>one</p>", Link = "http://feed.test/1" },
                 new Item { Title = "Second", Description = "two", EnclosureURL = "http://feed.test/a.mp3", EnclosureType = "audio/mpeg", EnclosureLength = 99 });
-            channel.Description = "About c";
+            channel.Description = "About <b>c</b>";
             Open();
             Control<ListBox2>("LB").SelectedIndex = 0;
             string[] pages = new string[4];
@@ -241,7 +241,7 @@ namespace FeedChaser.Tests
             Call(Window, "LB_KeyDown", Window, new KeyEventArgs(Keys.Return));
 
             Assert.Contains("<b>c</b>", pages[0]);
-            Assert.Contains("<i>About c</i>", pages[0]);
+            Assert.Contains("<i>About &lt;b&gt;c&lt;/b&gt;</i>", pages[0]);
             Assert.Contains("[1/2]", pages[0]);
             Assert.Contains("<b>First</b><br><p>one</p>", pages[0]);
             Assert.Contains("<a href='http://feed.test/1'>More online...</a>", pages[0]);
