@@ -886,8 +886,8 @@ namespace FeedChaser_core
                 for (int i = 0; i < newitems.Count; i++)
                 {
                     Item item = (Item)newitems[i];
-                    // A picture that cannot be fetched keeps its address, and the item is still
-                    // stored.
+                    // A picture that cannot be fetched keeps its address, as do the item's
+                    // pictures after it, and the item is still stored.
                     try { LoadImages(item); }
                     catch (Exception) { }
                     // Items that match a stored item under Item.Equals carry over their unread
