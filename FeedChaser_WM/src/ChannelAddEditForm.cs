@@ -21,7 +21,7 @@ namespace FeedChaser_WM {
 	private System.Windows.Forms.TextBox TB_pass;
 	private System.Windows.Forms.Label LBL_user;
 	private System.Windows.Forms.TextBox TB_user;
-	private System.Windows.Forms.CheckBox CHB_autoneeded;
+	private System.Windows.Forms.CheckBox CHB_authneeded;
 	private MASPware.Windows.Forms.DialogHeader DH;
 	private System.Windows.Forms.Panel PNL_buffer;
 
@@ -59,7 +59,7 @@ namespace FeedChaser_WM {
 			this.TB_pass = new System.Windows.Forms.TextBox();
 			this.LBL_user = new System.Windows.Forms.Label();
 			this.TB_user = new System.Windows.Forms.TextBox();
-			this.CHB_autoneeded = new System.Windows.Forms.CheckBox();
+			this.CHB_authneeded = new System.Windows.Forms.CheckBox();
 			this.GRB_auth.SuspendLayout();
 			this.SuspendLayout();
 			// 
@@ -71,12 +71,12 @@ namespace FeedChaser_WM {
 			// MI_save
 			// 
 			this.MI_save.Text = "Save";
-			this.MI_save.Click += new System.EventHandler(this.menuItem1_Click);
+			this.MI_save.Click += new System.EventHandler(this.MI_save_Click);
 			// 
 			// MI_cancel
 			// 
 			this.MI_cancel.Text = "Cancel";
-			this.MI_cancel.Click += new System.EventHandler(this.menuItem2_Click);
+			this.MI_cancel.Click += new System.EventHandler(this.MI_cancel_Click);
 			// 
 			// TB_url
 			// 
@@ -142,7 +142,7 @@ namespace FeedChaser_WM {
 			this.GRB_auth.Controls.Add(this.TB_pass);
 			this.GRB_auth.Controls.Add(this.LBL_user);
 			this.GRB_auth.Controls.Add(this.TB_user);
-			this.GRB_auth.Controls.Add(this.CHB_autoneeded);
+			this.GRB_auth.Controls.Add(this.CHB_authneeded);
 			this.GRB_auth.Location = new System.Drawing.Point(3, 138);
 			this.GRB_auth.Name = "GRB_auth";
 			this.GRB_auth.Size = new System.Drawing.Size(233, 100);
@@ -179,15 +179,15 @@ namespace FeedChaser_WM {
 			this.TB_user.Size = new System.Drawing.Size(143, 21);
 			this.TB_user.TabIndex = 1;
 			// 
-			// CHB_autoneeded
+			// CHB_authneeded
 			// 
-			this.CHB_autoneeded.Anchor = ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right);
-			this.CHB_autoneeded.Location = new System.Drawing.Point(3, 18);
-			this.CHB_autoneeded.Name = "CHB_autoneeded";
-			this.CHB_autoneeded.Size = new System.Drawing.Size(224, 20);
-			this.CHB_autoneeded.TabIndex = 0;
-			this.CHB_autoneeded.Text = "Authentication needed?";
-			this.CHB_autoneeded.CheckStateChanged += new System.EventHandler(this.CHB_autoneeded_CheckStateChanged);
+			this.CHB_authneeded.Anchor = ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right);
+			this.CHB_authneeded.Location = new System.Drawing.Point(3, 18);
+			this.CHB_authneeded.Name = "CHB_authneeded";
+			this.CHB_authneeded.Size = new System.Drawing.Size(224, 20);
+			this.CHB_authneeded.TabIndex = 0;
+			this.CHB_authneeded.Text = "Authentication needed?";
+			this.CHB_authneeded.CheckStateChanged += new System.EventHandler(this.CHB_authneeded_CheckStateChanged);
 			// 
 			// ChannelAddEditForm
 			// 
@@ -229,7 +229,7 @@ namespace FeedChaser_WM {
 			LocalizeForm();
 			Channel tmp = DataManager.Channel_Get(channelIndex);
 			if (tmp != null) {
-				CHB_autoneeded.Checked = tmp.AuthNeeded;
+				CHB_authneeded.Checked = tmp.AuthNeeded;
 				TB_user.Text = tmp.AuthUser;
 				TB_pass.Text = tmp.AuthPass;
 				// Runs after the checkbox is set so the user and password fields start enabled or
@@ -294,12 +294,12 @@ namespace FeedChaser_WM {
 			this.LBL_url.Text = LanguageManager.GetText("Full-Address (URL) of channel");
 			this.CHB_notifynew.Text = LanguageManager.GetText("Notify on new item?");
 			this.GRB_auth.Text = LanguageManager.GetText("Authentication");
-			this.CHB_autoneeded.Text = LanguageManager.GetText("Authentication needed?");
+			this.CHB_authneeded.Text = LanguageManager.GetText("Authentication needed?");
 			this.MI_cancel.Text = LanguageManager.GetText("Cancel");
 			this.MI_save.Text = LanguageManager.GetText("Save");
 		}
 
-		private void menuItem2_Click(object sender, System.EventArgs e) {
+		private void MI_cancel_Click(object sender, System.EventArgs e) {
 			// abbrechen
 			Close();
 		}
@@ -307,7 +307,7 @@ namespace FeedChaser_WM {
 		/// <summary>
 		/// Saves the form. An empty or whitespace URL saves nothing but still closes the form.
 		/// </summary>
-		private void menuItem1_Click(object sender, System.EventArgs e) {
+		private void MI_save_Click(object sender, System.EventArgs e) {
 			//speichern
 			Channel tmp;
 			// In edit mode the stored channel is changed in place, so edits take effect without
@@ -342,7 +342,7 @@ namespace FeedChaser_WM {
 							tmp.Refresher = 0;
 							break;
 					}
-					tmp.AuthNeeded = CHB_autoneeded.Checked;
+					tmp.AuthNeeded = CHB_authneeded.Checked;
 					tmp.AuthPass = TB_pass.Text;
 					tmp.AuthUser = TB_user.Text;
 					// Changing the address drops the old items, since they belong to the previous
@@ -359,7 +359,7 @@ namespace FeedChaser_WM {
 			Close();
 		}
 		private void ReformatAuthentication() {
-			if (CHB_autoneeded.Checked == true) {
+			if (CHB_authneeded.Checked == true) {
 				LBL_pass.Enabled = true;
 				LBL_user.Enabled = true;
 				TB_pass.Enabled = true;
@@ -372,7 +372,7 @@ namespace FeedChaser_WM {
 			}
 		}
 
-		private void CHB_autoneeded_CheckStateChanged(object sender, System.EventArgs e) {
+		private void CHB_authneeded_CheckStateChanged(object sender, System.EventArgs e) {
 			ReformatAuthentication();
 		}
 	}				

@@ -135,7 +135,7 @@ namespace FeedChaser_WM
             // MI_action
             // 
             this.MI_action.Text = "Refresh";
-            this.MI_action.Click += new System.EventHandler(this.menuItem1_Click);
+            this.MI_action.Click += new System.EventHandler(this.MI_action_Click);
             // 
             // MI_menu
             // 
@@ -241,7 +241,7 @@ namespace FeedChaser_WM
             // MI_exit
             // 
             this.MI_exit.Text = "Beenden";
-            this.MI_exit.Click += new System.EventHandler(this.menuItem5_Click);
+            this.MI_exit.Click += new System.EventHandler(this.MI_exit_Click);
             // 
             // NI
             // 
@@ -406,7 +406,7 @@ namespace FeedChaser_WM
             this.Text = "FeedChaser";
             this.Closed += new System.EventHandler(this.FeedChaser_Closed);
             this.Activated += new System.EventHandler(this.FeedChaser_Activated);
-            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.Form1_KeyDown);
+            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.FeedChaser_KeyDown);
             this.Load += new System.EventHandler(this.FeedChaser_Load);
             this.PNL_top.ResumeLayout(false);
             this.PNL_status.ResumeLayout(false);
@@ -898,8 +898,8 @@ namespace FeedChaser_WM
 
         // Handler ---------------------------------------------------------------------
         #region Handler
-        /// <summary> Form1 ShortCuts </summary>
-        private void Form1_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+        /// <summary> FeedChaser ShortCuts </summary>
+        private void FeedChaser_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
             if (e.KeyCode == System.Windows.Forms.Keys.Up)
             {
@@ -925,7 +925,7 @@ namespace FeedChaser_WM
             }
         }
         /// <summary> Update current Channel </summary>
-        private void menuItem1_Click(object sender, System.EventArgs e)
+        private void MI_action_Click(object sender, System.EventArgs e)
         {
             // A manual refresh requires both a channel and an item to be selected, so a channel
             // with no items cannot be refreshed from here; Refresh all still covers it. The flag
@@ -949,8 +949,8 @@ namespace FeedChaser_WM
             Refresh();
         }
 
-        /// <summary> Quit Form1 </summary>
-        private void menuItem5_Click(object sender, System.EventArgs e)
+        /// <summary> Quit FeedChaser </summary>
+        private void MI_exit_Click(object sender, System.EventArgs e)
         {
             Close();
         }
@@ -1113,7 +1113,7 @@ namespace FeedChaser_WM
             Refresh();
         }
 
-        /// <summary> Form1 closed </summary>
+        /// <summary> FeedChaser closed </summary>
         private void FeedChaser_Closed(object sender, System.EventArgs e)
         {
             // The tray icon is hidden first so it does not linger after exit. The refresher is

@@ -16,8 +16,8 @@ namespace FeedChaser_WM
 	public class ItemViewerForm : System.Windows.Forms.Form
 	{
 		private System.Windows.Forms.MainMenu mainMenu1;
-		private System.Windows.Forms.MenuItem MI_action;
-		private System.Windows.Forms.MenuItem MI_close;
+		private System.Windows.Forms.MenuItem MI_previous;
+		private System.Windows.Forms.MenuItem MI_next;
 		private System.Windows.Forms.WebBrowser WEB;
 		/// <summary>
 		/// Erforderliche Designervariable.
@@ -35,8 +35,8 @@ namespace FeedChaser_WM
 			//
 			InitializeComponent();
 
-			this.MI_action.Text=LanguageManager.GetText("Previous");
-			this.MI_close.Text=LanguageManager.GetText("Next");
+			this.MI_previous.Text=LanguageManager.GetText("Previous");
+			this.MI_next.Text=LanguageManager.GetText("Next");
 			myChannelID=channelIndex;
 			myItemID=itemIndex;
 			this.Refresh();
@@ -66,25 +66,25 @@ namespace FeedChaser_WM
         private void InitializeComponent()
         {
             this.mainMenu1 = new System.Windows.Forms.MainMenu();
-            this.MI_action = new System.Windows.Forms.MenuItem();
-            this.MI_close = new System.Windows.Forms.MenuItem();
+            this.MI_previous = new System.Windows.Forms.MenuItem();
+            this.MI_next = new System.Windows.Forms.MenuItem();
             this.WEB = new System.Windows.Forms.WebBrowser();
             this.SuspendLayout();
             // 
             // mainMenu1
             // 
-            this.mainMenu1.MenuItems.Add(this.MI_action);
-            this.mainMenu1.MenuItems.Add(this.MI_close);
+            this.mainMenu1.MenuItems.Add(this.MI_previous);
+            this.mainMenu1.MenuItems.Add(this.MI_next);
             // 
-            // MI_action
+            // MI_previous
             // 
-            this.MI_action.Text = "Previous";
-            this.MI_action.Click += new System.EventHandler(this.MI_action_Click);
+            this.MI_previous.Text = "Previous";
+            this.MI_previous.Click += new System.EventHandler(this.MI_previous_Click);
             // 
-            // MI_close
+            // MI_next
             // 
-            this.MI_close.Text = "Next";
-            this.MI_close.Click += new System.EventHandler(this.MI_close_Click);
+            this.MI_next.Text = "Next";
+            this.MI_next.Click += new System.EventHandler(this.MI_next_Click);
             // 
             // WEB
             // 
@@ -182,7 +182,7 @@ namespace FeedChaser_WM
 			return sb.ToString();
 		}
 
-		private void MI_close_Click(object sender, System.EventArgs e)
+		private void MI_next_Click(object sender, System.EventArgs e)
 		{
 			if(myChannel!=null)
 			{
@@ -197,7 +197,7 @@ namespace FeedChaser_WM
 			}
 		}
 
-		private void MI_action_Click(object sender, System.EventArgs e)
+		private void MI_previous_Click(object sender, System.EventArgs e)
 		{
 			if(myChannel!=null)
 			{

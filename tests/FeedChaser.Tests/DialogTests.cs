@@ -16,11 +16,11 @@ namespace FeedChaser.Tests
             Field<TextBox>(form, "TB_url").Text = url;
             Field<ComboBox>(form, "CB_autorefresh").SelectedIndex = interval;
             Field<CheckBox>(form, "CHB_notifynew").CheckState = notify ? CheckState.Checked : CheckState.Unchecked;
-            Field<CheckBox>(form, "CHB_autoneeded").CheckState = user != null ? CheckState.Checked : CheckState.Unchecked;
+            Field<CheckBox>(form, "CHB_authneeded").CheckState = user != null ? CheckState.Checked : CheckState.Unchecked;
             Assert.Equal(user != null, Field<TextBox>(form, "TB_user").Enabled);
             Field<TextBox>(form, "TB_user").Text = user ?? "";
             Field<TextBox>(form, "TB_pass").Text = password ?? "";
-            Click(form, "menuItem1_Click");
+            Click(form, "MI_save_Click");
             return form;
         }
 

@@ -135,7 +135,7 @@ namespace FeedChaser.Tests
             string refreshing = null;
             DataManager.Refreshing += id => refreshing = status.Text;
 
-            Click(Window, "menuItem1_Click");
+            Click(Window, "MI_action_Click");
             Assert.True(Pump(() => channel.AtLeastOneRefresh && status.Text.Contains("Items")));
             Assert.Equal("Refreshing mine", refreshing);
             Assert.Equal("Test feed", channel.Title);
@@ -143,7 +143,7 @@ namespace FeedChaser.Tests
             Assert.Equal("Test feed (2/2)", Control<ComboBox2>("CB_channel").Items[0]);
 
             Control<ComboBox2>("CB_channel").SelectedIndex = 1;
-            Click(Window, "menuItem1_Click");
+            Click(Window, "MI_action_Click");
             Assert.True(Pump(() => status.Text.StartsWith("Refresh failed!")));
             Assert.False(broken.AtLeastOneRefresh);
         }
@@ -199,14 +199,14 @@ namespace FeedChaser.Tests
             Assert.Equal("Never refreshed", Control<Label>("SB").Text);
 
             int notices = DemoNotices.Count;
-            Call(Window, "Form1_KeyDown", Window, new KeyEventArgs(Keys.Right));
+            Call(Window, "FeedChaser_KeyDown", Window, new KeyEventArgs(Keys.Right));
             Assert.Equal(1, channels.SelectedIndex);
             Assert.Empty(list.Items);
             Assert.Equal(-1, list.SelectedIndex);
             Assert.True(DemoNotices.Count > notices);
-            Call(Window, "Form1_KeyDown", Window, new KeyEventArgs(Keys.Right));
+            Call(Window, "FeedChaser_KeyDown", Window, new KeyEventArgs(Keys.Right));
             Assert.Equal(1, channels.SelectedIndex);
-            Call(Window, "Form1_KeyDown", Window, new KeyEventArgs(Keys.Left));
+            Call(Window, "FeedChaser_KeyDown", Window, new KeyEventArgs(Keys.Left));
             Assert.Equal(0, channels.SelectedIndex);
 
             a.LastRefresh = DateTime.Now;
@@ -228,12 +228,12 @@ namespace FeedChaser.Tests
             {
                 if (!(form is ItemViewerForm)) return null;
                 pages[0] = File.ReadAllText(Dir + "current.html");
-                Click(form, "MI_close_Click");
+                Click(form, "MI_next_Click");
                 pages[1] = File.ReadAllText(Dir + "current.html");
-                Click(form, "MI_close_Click");
+                Click(form, "MI_next_Click");
                 pages[2] = File.ReadAllText(Dir + "current.html");
-                Click(form, "MI_action_Click");
-                Click(form, "MI_action_Click");
+                Click(form, "MI_previous_Click");
+                Click(form, "MI_previous_Click");
                 pages[3] = File.ReadAllText(Dir + "current.html");
                 form.Close();
                 return "done";
