@@ -5,7 +5,7 @@ using FeedChaser_core;
 
 namespace FeedChaser_WM {
 	/// <summary>
-	/// Form to add a feed subscription or edit an existing one; myChannelID of -1 means add mode.
+	/// Form to add a feed subscription or edit an existing one; myChannelIndex of -1 means add mode.
 	/// </summary>
 	public class ChannelAddEditForm : System.Windows.Forms.Form {
 	private System.Windows.Forms.MainMenu mainMenu1;
@@ -25,7 +25,7 @@ namespace FeedChaser_WM {
 	private MASPware.Windows.Forms.DialogHeader DH;
 	private System.Windows.Forms.Panel PNL_buffer;
 
-		private int myChannelID = -1;
+		private int myChannelIndex = -1;
 
 		protected override void Dispose( bool disposing ) {
 			if(disposing && (components != null)) {
@@ -216,7 +216,7 @@ namespace FeedChaser_WM {
 		public ChannelAddEditForm() {
 			InitializeComponent();
 			LocalizeForm();
-			myChannelID = -1;
+			myChannelIndex = -1;
 			ReformatAuthentication();
 			this.DH.Text = LanguageManager.GetText("Add channel");
 		}
@@ -235,7 +235,7 @@ namespace FeedChaser_WM {
 				// Runs after the checkbox is set so the user and password fields start enabled or
 				// disabled to match the stored flag.
 				ReformatAuthentication();
-				myChannelID = channelIndex;
+				myChannelIndex = channelIndex;
 				TB_url.Text = tmp.URL;
 				CHB_notifynew.Checked = tmp.NotifyOnNew;
 				// Maps stored minutes to combo index: 0, 5, 15, 30, 60, 90 become 0 to 5. This
@@ -268,7 +268,7 @@ namespace FeedChaser_WM {
 				}
 				this.DH.Text = LanguageManager.GetText("Edit channel");
 			} else {
-				myChannelID = -1;
+				myChannelIndex = -1;
 				ReformatAuthentication();
 				this.DH.Text = LanguageManager.GetText("Add channel");
 			}
@@ -312,8 +312,8 @@ namespace FeedChaser_WM {
 			Channel tmp;
 			// In edit mode the stored channel is changed in place, so edits take effect without
 			// calling Channel_Add.
-			if (myChannelID < 0) tmp = new Channel(TB_url.Text.Trim());
-			else tmp = DataManager.Channel_Get(myChannelID);
+			if (myChannelIndex < 0) tmp = new Channel(TB_url.Text.Trim());
+			else tmp = DataManager.Channel_Get(myChannelIndex);
 			if (tmp != null) {
 				if (TB_url.Text.Trim().Length > 0) {
 					string oldURL = tmp.URL;
@@ -350,7 +350,7 @@ namespace FeedChaser_WM {
 					if (oldURL.CompareTo(tmp.URL) != 0) tmp.Items.Clear(); // wenn URL veraendert wurde, die vorhandenen Items löschen
 					// Only a new channel is added and the database saved here; edits rely on a
 					// later save elsewhere.
-					if (myChannelID == -1) {
+					if (myChannelIndex == -1) {
 						DataManager.Channel_Add(tmp); // Channel in die Liste einfügen
 						DataManager.SaveDatabase(); // Datenbank speichern
 					}

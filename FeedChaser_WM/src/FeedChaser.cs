@@ -609,20 +609,20 @@ namespace FeedChaser_WM
         private System.Threading.Thread splashThread = null;
         private SplashForm splashForm = null;
 
-        private int lastChannelIDnewItem = -1;
+        private int lastNewItemChannelIndex = -1;
 
         private delegate void DelegateNotifyNewItems();
         private DelegateNotifyNewItems dNotifyNewItems;
         /// <summary>
-        /// Called on the refresher thread. Only the channel id is stored here; all UI work is
+        /// Called on the refresher thread. Only the channel index is stored here; all UI work is
         /// marshalled to the form thread. Invoke blocks the refresher until NotifyNewItems returns,
         /// which includes its sleeps.
         /// </summary>
-        public void DataManager_NewItemArrived(int channelID)
+        public void DataManager_NewItemArrived(int channelIndex)
         {
             // Only the latest channel is kept. When several channels report new items before the
             // user responds, the popup jumps to the last one.
-            lastChannelIDnewItem = channelID;
+            lastNewItemChannelIndex = channelIndex;
             this.Invoke(dNotifyNewItems);
         }
         /// <summary>
@@ -702,26 +702,26 @@ namespace FeedChaser_WM
             }
         }
 
-        private delegate void DelegateRefreshing(int channelID);
+        private delegate void DelegateRefreshing(int channelIndex);
         private DelegateRefreshing dRefreshing;
         /// <summary>
         /// Raised on the refresher thread. The call is forwarded to the UI thread with the channel
-        /// id boxed in an object array.
+        /// index boxed in an object array.
         /// </summary>
-        public void DataManager_Refreshing(int channelID)
+        public void DataManager_Refreshing(int channelIndex)
         {
-            this.Invoke(dRefreshing, new object[] { channelID });
+            this.Invoke(dRefreshing, new object[] { channelIndex });
         }
         /// <summary>
         /// The Refresh menu item is disabled while a refresh runs and is re-enabled by either
         /// RefreshingDone or RefreshingFailed. Exceptions are swallowed so a channel removed
         /// mid-refresh cannot crash the UI thread.
         /// </summary>
-        public void Refreshing(int channelID)
+        public void Refreshing(int channelIndex)
         {
             try
             {
-                Channel c = DataManager.Channel_Get(channelID);
+                Channel c = DataManager.Channel_Get(channelIndex);
                 if (c != null)
                 {
                     this.MI_action.Enabled = false;
@@ -1067,9 +1067,9 @@ namespace FeedChaser_WM
         /// <summary> Clicked on notification </summary>
         private void NO_ResponseSubmitted(object sender, Microsoft.WindowsCE.Forms.ResponseSubmittedEventArgs e)
         {
-            if (lastChannelIDnewItem >= 0 && lastChannelIDnewItem < CB_channel.Items.Count)
-                CB_channel.SelectedIndex = lastChannelIDnewItem;
-            lastChannelIDnewItem = -1;
+            if (lastNewItemChannelIndex >= 0 && lastNewItemChannelIndex < CB_channel.Items.Count)
+                CB_channel.SelectedIndex = lastNewItemChannelIndex;
+            lastNewItemChannelIndex = -1;
 
             // This is the same LED index that NotifyNewItems sets, now given status 0.
             if (LED.Count >= 0) LED.SetLedStatus(0, (short)0);

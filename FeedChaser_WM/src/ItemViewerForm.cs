@@ -23,8 +23,8 @@ namespace FeedChaser_WM
 		/// Erforderliche Designervariable.
 		/// </summary>
 		private System.ComponentModel.IContainer components = null;
-		private int myChannelID=-1;
-		private int myItemID=-1;
+		private int myChannelIndex=-1;
+		private int myItemIndex=-1;
 		private Channel myChannel=null;
 		private string tmpfile=ConfigManager.dbpath+"current.html";
 
@@ -37,8 +37,8 @@ namespace FeedChaser_WM
 
 			this.MI_previous.Text=LanguageManager.GetText("Previous");
 			this.MI_next.Text=LanguageManager.GetText("Next");
-			myChannelID=channelIndex;
-			myItemID=itemIndex;
+			myChannelIndex=channelIndex;
+			myItemIndex=itemIndex;
 			this.Refresh();
 
 		}
@@ -115,19 +115,19 @@ namespace FeedChaser_WM
 		{
 			Cursor.Current=Cursors.WaitCursor;
 			Cursor.Show();
-			myChannel=DataManager.Channel_Get(myChannelID);
+			myChannel=DataManager.Channel_Get(myChannelIndex);
 			if(myChannel!=null)
 			{
-				if(myItemID>=0 && myItemID<myChannel.Items.Count)
+				if(myItemIndex>=0 && myItemIndex<myChannel.Items.Count)
 				{
-					Item currentItem=(Item)myChannel.Items[myItemID];
+					Item currentItem=(Item)myChannel.Items[myItemIndex];
 					currentItem.IsUnread=false;
 					string content="<html><body leftmargin=0 marginheight=0 marginwidth=0 topmargin=0><table width=100% cellspacing=0 cellpadding=2>";
 					content+="<tr bgcolor=#b4b4b4><td><b>"+HtmlEncode(myChannel.Title)+"</b>";
 					if(myChannel.Link.Trim().Length>0)content+="&nbsp;|&nbsp;<a href='"+HtmlEncode(myChannel.Link)+"'>Web</a>";
 					content+="</td></tr>";
 					content+="<tr bgcolor=#b4b4b4><td style='border-bottom: 1px solid #000'><i>"+HtmlEncode(myChannel.Description)+"</i></td></tr>";	
-					content+="<tr bgcolor=white><td align=right><b>"+"["+(myItemID+1)+"/"+myChannel.Items.Count+"]"+"</b></td></tr>";
+					content+="<tr bgcolor=white><td align=right><b>"+"["+(myItemIndex+1)+"/"+myChannel.Items.Count+"]"+"</b></td></tr>";
 					content+="<tr><td color=white>";
 					content+="<b>"+HtmlEncode(currentItem.Title)+"</b><br>";
 					if(currentItem.HasPubDate)
@@ -186,10 +186,10 @@ namespace FeedChaser_WM
 		{
 			if(myChannel!=null)
 			{
-				myItemID++;
-				if(myItemID>myChannel.Items.Count-1)
+				myItemIndex++;
+				if(myItemIndex>myChannel.Items.Count-1)
 				{
-					myItemID--;
+					myItemIndex--;
 					InTheHand.Media.SystemSounds.Beep.Play();
 				}
 				else
@@ -201,10 +201,10 @@ namespace FeedChaser_WM
 		{
 			if(myChannel!=null)
 			{
-				myItemID--;
-				if(myItemID<0)
+				myItemIndex--;
+				if(myItemIndex<0)
 				{
-					myItemID++;
+					myItemIndex++;
 					InTheHand.Media.SystemSounds.Beep.Play();
 				}
 				else
