@@ -227,20 +227,20 @@ namespace FeedChaser_WM {
 		public ChannelAddEditForm(int channelIndex) {
 			InitializeComponent();
 			LocalizeForm();
-			Channel tmp = DataManager.Channel_Get(channelIndex);
-			if (tmp != null) {
-				CHB_authneeded.Checked = tmp.AuthNeeded;
-				TB_user.Text = tmp.AuthUser;
-				TB_pass.Text = tmp.AuthPass;
+			Channel channel = DataManager.Channel_Get(channelIndex);
+			if (channel != null) {
+				CHB_authneeded.Checked = channel.AuthNeeded;
+				TB_user.Text = channel.AuthUser;
+				TB_pass.Text = channel.AuthPass;
 				// Runs after the checkbox is set so the user and password fields start enabled or
 				// disabled to match the stored flag.
 				ReformatAuthentication();
 				myChannelIndex = channelIndex;
-				TB_url.Text = tmp.URL;
-				CHB_notifynew.Checked = tmp.NotifyOnNew;
+				TB_url.Text = channel.URL;
+				CHB_notifynew.Checked = channel.NotifyOnNew;
 				// Maps stored minutes to combo index: 0, 5, 15, 30, 60, 90 become 0 to 5. This
 				// must stay in step with LocalizeForm and the save switch.
-				switch (tmp.Refresher) {
+				switch (channel.Refresher) {
 					case 0:
 						CB_autorefresh.SelectedIndex = 0;
 						break;
@@ -263,7 +263,7 @@ namespace FeedChaser_WM {
 					// value to 0 on the live object right away, even if the user then cancels.
 					default:
 						CB_autorefresh.SelectedIndex = 0;
-						tmp.Refresher = 0;
+						channel.Refresher = 0;
 						break;
 				}
 				this.DH.Text = LanguageManager.GetText("Edit channel");
@@ -309,49 +309,49 @@ namespace FeedChaser_WM {
 		/// </summary>
 		private void MI_save_Click(object sender, System.EventArgs e) {
 			//speichern
-			Channel tmp;
+			Channel channel;
 			// In edit mode the stored channel is changed in place, so edits take effect without
 			// calling Channel_Add.
-			if (myChannelIndex < 0) tmp = new Channel(TB_url.Text.Trim());
-			else tmp = DataManager.Channel_Get(myChannelIndex);
-			if (tmp != null) {
+			if (myChannelIndex < 0) channel = new Channel(TB_url.Text.Trim());
+			else channel = DataManager.Channel_Get(myChannelIndex);
+			if (channel != null) {
 				if (TB_url.Text.Trim().Length > 0) {
-					string oldURL = tmp.URL;
-					tmp.URL = TB_url.Text.Trim();
-					tmp.NotifyOnNew = CHB_notifynew.Checked;
+					string oldURL = channel.URL;
+					channel.URL = TB_url.Text.Trim();
+					channel.NotifyOnNew = CHB_notifynew.Checked;
 					switch (CB_autorefresh.SelectedIndex) {
 						case 0:
-							tmp.Refresher = 0; // manual
+							channel.Refresher = 0; // manual
 							break;
 						case 1:
-							tmp.Refresher = 5; // auto 5 min
+							channel.Refresher = 5; // auto 5 min
 							break;
 						case 2:
-							tmp.Refresher = 15; // auto 15 min
+							channel.Refresher = 15; // auto 15 min
 							break;
 						case 3:
-							tmp.Refresher = 30; // auto 30 min
+							channel.Refresher = 30; // auto 30 min
 							break;
 						case 4:
-							tmp.Refresher = 60; // auto 60 min
+							channel.Refresher = 60; // auto 60 min
 							break;
 						case 5:
-							tmp.Refresher = 90; // auto 90 min
+							channel.Refresher = 90; // auto 90 min
 							break;
 						default:
-							tmp.Refresher = 0;
+							channel.Refresher = 0;
 							break;
 					}
-					tmp.AuthNeeded = CHB_authneeded.Checked;
-					tmp.AuthPass = TB_pass.Text;
-					tmp.AuthUser = TB_user.Text;
+					channel.AuthNeeded = CHB_authneeded.Checked;
+					channel.AuthPass = TB_pass.Text;
+					channel.AuthUser = TB_user.Text;
 					// Changing the address drops the old items, since they belong to the previous
 					// feed. A new channel was built with the same URL, so its items are kept.
-					if (oldURL.CompareTo(tmp.URL) != 0) tmp.Items.Clear(); // wenn URL veraendert wurde, die vorhandenen Items löschen
+					if (oldURL.CompareTo(channel.URL) != 0) channel.Items.Clear(); // wenn URL veraendert wurde, die vorhandenen Items löschen
 					// Only a new channel is added and the database saved here; edits rely on a
 					// later save elsewhere.
 					if (myChannelIndex == -1) {
-						DataManager.Channel_Add(tmp); // Channel in die Liste einfügen
+						DataManager.Channel_Add(channel); // Channel in die Liste einfügen
 						DataManager.SaveDatabase(); // Datenbank speichern
 					}
 				}

@@ -76,33 +76,33 @@ namespace FeedChaser_WM
             if (ConfigManager.MyLanguage == ConfigManager.Language.French) this.TV.Nodes.Add(tmp_fr);
             this.TV.Nodes.Add(tmp_int);
             for (int i = 0; i < DataManager.PredefinedChannels_Count; i++) { 
-                Channel tmp = DataManager.PredefinedChannels_Get(i);
+                Channel channel = DataManager.PredefinedChannels_Get(i);
                 TreeNode tncat = null;
                 TreeNode tnparent = null;
-                if (tmp.LanguageID == ConfigManager.Language.German) tnparent = tmp_de;
-                if (tmp.LanguageID == ConfigManager.Language.English) tnparent = tmp_en;
-                if (tmp.LanguageID == ConfigManager.Language.Spanish) tnparent = tmp_es;
-                if (tmp.LanguageID == ConfigManager.Language.French) tnparent = tmp_fr;
+                if (channel.LanguageID == ConfigManager.Language.German) tnparent = tmp_de;
+                if (channel.LanguageID == ConfigManager.Language.English) tnparent = tmp_en;
+                if (channel.LanguageID == ConfigManager.Language.Spanish) tnparent = tmp_es;
+                if (channel.LanguageID == ConfigManager.Language.French) tnparent = tmp_fr;
                 // Feeds in any other language have no parent node and are left out.
                 if (tnparent != null) {
-                    if (tmp.Category.Trim().Length == 0) {
+                    if (channel.Category.Trim().Length == 0) {
                         tncat = tnparent; // kategorie existiert nicht, node direkt unter sprachnode erstellen wenn nicht vorhanden
                     } else {
                         // Categories are matched by exact text within one language, so the first
                         // feed of a category creates its node and later ones reuse it.
                         for(int j = 0; j < tnparent.Nodes.Count; j++) { // kategoien auslesen, wenn nicht vorhanden, erstellen
-                            if (tnparent.Nodes[j].Text.Equals( tmp.Category )) {
+                            if (tnparent.Nodes[j].Text.Equals( channel.Category )) {
                                 tncat = tnparent.Nodes[j];
                                 break;
                             }
                         }
                         if (tncat == null) {
-                            tncat = new TreeNode(tmp.Category);
+                            tncat = new TreeNode(channel.Category);
                             tnparent.Nodes.Add(tncat);
                         }
                     }
-                    TreeNode tn = new TreeNode(tmp.Title);
-                    tn.Tag = tmp;
+                    TreeNode tn = new TreeNode(channel.Title);
+                    tn.Tag = channel;
                     // Index 1 is the feed icon; language and category nodes use the default index
                     // 0.
                     tn.ImageIndex = 1;
@@ -110,7 +110,7 @@ namespace FeedChaser_WM
                     tncat.Nodes.Add(tn);
                     // Feeds already subscribed start ticked and their branch is expanded. This
                     // happens before AfterCheck is wired, so nothing is added twice.
-                    if (DataManager.Channel_Exists(tmp)) {
+                    if (DataManager.Channel_Exists(channel)) {
                         tn.Checked = true;
                         tn.EnsureVisible();
                     } else {

@@ -16,13 +16,13 @@ namespace FeedChaser_WM {
                 // zero bytes in a row or after 73 bytes, so single zeros are skipped.
                 byte[] tmpbData = (byte[])InTheHand.Win32.Registry.CurrentUser.OpenSubKey("ControlPanel\\Owner").GetValue("Owner");
                 if (tmpbData != null) {
-                    bool quit = true;
+                    bool reading = true;
                     string tmpOwner = "";
                     int i = 0;
                     bool wait = false;
-                    while (quit && (i <= 72)) {
+                    while (reading && (i <= 72)) {
                         //if I have the terminating line then quit
-                        if ((tmpbData[i] == 0) && wait) quit = false;
+                        if ((tmpbData[i] == 0) && wait) reading = false;
                         else {
                             if (tmpbData[i] == 0) wait = true;
                             else {

@@ -276,9 +276,9 @@ namespace FeedChaser_core
         /// Overwrites the whole file on each save. Returns false on any exception instead of
         /// throwing.
         /// </summary>
-        public static bool SaveConfigData(string path, string dbfilename)
+        public static bool SaveConfigData(string path, string filename)
         {
-            StreamWriter r = null;
+            StreamWriter writer = null;
             try
             {
                 //Setup Path
@@ -286,53 +286,53 @@ namespace FeedChaser_core
                     path = path + "/";
 
                 //Open File
-                r = new StreamWriter(path + dbfilename, false);
+                writer = new StreamWriter(path + filename, false);
 
                 //Write Header
-                r.WriteLine("'MASPware FeedChaser Configuration'");
+                writer.WriteLine("'MASPware FeedChaser Configuration'");
                 //Save Data
 
                 //Save Registration
-                r.WriteLine("'regcode';'" + Core.PrepareForSave(Regcode) + "'");
+                writer.WriteLine("'regcode';'" + Core.PrepareForSave(Regcode) + "'");
 
                 //Save Database Path
-                r.WriteLine("'dbpath';'" + Core.PrepareForSave(dbpath) + "'");
+                writer.WriteLine("'dbpath';'" + Core.PrepareForSave(dbpath) + "'");
 
                 //Save language
-                r.WriteLine("'lang';'" + Core.PrepareForSave((double)MyLanguage) + "'");
+                writer.WriteLine("'lang';'" + Core.PrepareForSave((double)MyLanguage) + "'");
 
                 //Save EffectSounds
-                r.WriteLine("'EffectSounds';'" + Core.PrepareForSave(EffectSounds) + "'");
+                writer.WriteLine("'EffectSounds';'" + Core.PrepareForSave(EffectSounds) + "'");
 
                 //Save TaskbarIcon
-                r.WriteLine("'TaskbarIcon';'" + Core.PrepareForSave(ShowTaskbarIcon) + "'");
+                writer.WriteLine("'TaskbarIcon';'" + Core.PrepareForSave(ShowTaskbarIcon) + "'");
 
                 //Save AutoConnect
-                r.WriteLine("'AutoConnect';'" + Core.PrepareForSave(AutoConnect) + "'");
+                writer.WriteLine("'AutoConnect';'" + Core.PrepareForSave(AutoConnect) + "'");
 
                 //Save RestrictAutoRefresh
-                r.WriteLine("'RestrictAutoRefresh';'" + Core.PrepareForSave(RestrictAutoRefresh) + "'");
+                writer.WriteLine("'RestrictAutoRefresh';'" + Core.PrepareForSave(RestrictAutoRefresh) + "'");
 
                 //Save AutoRefreshFROM
-                r.WriteLine("'AutoRefreshFROM';'" + Core.PrepareForSave(AutoRefresh_From) + "'");
+                writer.WriteLine("'AutoRefreshFROM';'" + Core.PrepareForSave(AutoRefresh_From) + "'");
 
                 //Save AutoRefreshTO
-                r.WriteLine("'AutoRefreshTO';'" + Core.PrepareForSave(AutoRefresh_To) + "'");
+                writer.WriteLine("'AutoRefreshTO';'" + Core.PrepareForSave(AutoRefresh_To) + "'");
 
                 //Save LoadImages
-                r.WriteLine("'LoadImages';'" + Core.PrepareForSave(LoadImages) + "'");
+                writer.WriteLine("'LoadImages';'" + Core.PrepareForSave(LoadImages) + "'");
 
                 //Save StartSound
-                r.WriteLine("'StartSound';'" + Core.PrepareForSave(startsound) + "'");
+                writer.WriteLine("'StartSound';'" + Core.PrepareForSave(startsound) + "'");
 
                 //Close File
-                r.Close();
+                writer.Close();
 
                 return true;
 
             }catch(Exception){
                 // The file is closed even so; flushing what is left may fail again.
-                if (r != null) try { r.Close(); } catch (Exception) { }
+                if (writer != null) try { writer.Close(); } catch (Exception) { }
                 return false;
             }
         }
@@ -347,7 +347,7 @@ namespace FeedChaser_core
         /// line is absent or differs. Lines that fail to parse are skipped one by one, and earlier
         /// values keep their defaults.
         /// </summary>
-        public static bool LoadConfigData(string path, string dbfilename)
+        public static bool LoadConfigData(string path, string filename)
         {
 
             // This normalises the current dbpath before loading. A dbpath read from the file below
@@ -355,17 +355,17 @@ namespace FeedChaser_core
             if (dbpath.Substring(dbpath.Length - 1, 1).CompareTo("/") != 0)
                 dbpath = dbpath + "/";
 
-            StreamReader server = null;
+            StreamReader reader = null;
             try
             {
-                if (File.Exists(path + dbfilename))
+                if (File.Exists(path + filename))
                 {
 
                     //Indicate Firststart
                     firststart = false;
 
                     //Open config file
-                    server = new StreamReader(path + dbfilename);
+                    reader = new StreamReader(path + filename);
                     
 
                     //Data structure
@@ -373,7 +373,7 @@ namespace FeedChaser_core
                     string[] temp;
 
                     //Read Header and verify data
-                    string currentline = server.ReadLine();
+                    string currentline = reader.ReadLine();
                     if (currentline != null)
                     {
                         temp = currentline.Split(split.ToCharArray());
@@ -381,16 +381,16 @@ namespace FeedChaser_core
                         // nothing is loaded.
                         if (temp[0].Trim(new char[] { '\'' }).CompareTo("MASPware FeedChaser Configuration") != 0)
                         {
-                            server.Close();
+                            reader.Close();
                             return false;
                         }
                     }else{
-                            server.Close();
+                            reader.Close();
                             return false;
                     }
                     
                     //Now read in Data
-                    while ((currentline = server.ReadLine()) != null)
+                    while ((currentline = reader.ReadLine()) != null)
                     {
                         // A malformed line, such as one without a ";", is ignored so that the rest
                         // of the file still loads. Unknown keys also fall through the switch.
@@ -446,7 +446,7 @@ namespace FeedChaser_core
                     }
 
                     //Close File
-                    server.Close();
+                    reader.Close();
 
                 }
                 else
@@ -456,7 +456,7 @@ namespace FeedChaser_core
 
             }catch(Exception){
                 // An I/O or other unexpected error is reported as false and not as a first start.
-                if (server != null) server.Close();
+                if (reader != null) reader.Close();
                 firststart = false;
                 return false;
             }

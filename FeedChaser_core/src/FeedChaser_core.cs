@@ -16,7 +16,7 @@ namespace FeedChaser_core
         private static ArrayList channels = new ArrayList();
         private static NewItemArrivedEventHandler NewItemArrivedEvent;
         private static ArrayList predefinedchannels = new ArrayList();
-        private static bool refresherthread = false;
+        private static bool refresherrunning = false;
         private static System.Threading.Thread myrefresherthread;
         private static RefreshingEventHandler RefreshingEvent;
         private static RefreshingDoneEventHandler RefreshingDoneEvent;
@@ -324,7 +324,7 @@ namespace FeedChaser_core
         {
             get
             {
-                return refresherthread;
+                return refresherrunning;
             }
         }
         /// <summary>
@@ -333,7 +333,7 @@ namespace FeedChaser_core
         /// </summary>
         public static void StartRefresherThread()
         {
-            refresherthread = true;
+            refresherrunning = true;
             myrefresherthread = new System.Threading.Thread(new ThreadStart(DataManager.Runner));
             myrefresherthread.Name = "DorsaVia FeedChaser Refresh Thread";
             myrefresherthread.Priority = ThreadPriority.BelowNormal;
@@ -347,7 +347,7 @@ namespace FeedChaser_core
             // The loop polls once a second. StopRefresherThread only clears the flag, so the
             // thread finishes its current pass, including any downloads in progress, before it
             // exits.
-            while (refresherthread == true)
+            while (refresherrunning == true)
             {
                 newitemsavailable = false;
 
@@ -355,7 +355,7 @@ namespace FeedChaser_core
                 // already up. A manual refresh request stays pending until one of those holds.
                 if ((ConfigManager.AutoConnect == true) || (ConfigManager.IsConnected == true))
                 {
-                    int onlyNewData = -1;
+                    int lastNewItemChannelIndex = -1;
                     // The channel list is read on this thread while other code can add, remove or
                     // replace entries without a lock.
                     for (int i = 0; i < channels.Count; i++)
@@ -381,7 +381,7 @@ namespace FeedChaser_core
                                     // Only the index of the last channel with new items is
                                     // reported. NewItemArrived fires at most once per pass, after
                                     // every channel has been checked.
-                                    onlyNewData = i;
+                                    lastNewItemChannelIndex = i;
                                     newitemsavailable = true;
                                 }
                                 if (RefreshingDoneEvent != null) RefreshingDoneEvent();
@@ -394,7 +394,7 @@ namespace FeedChaser_core
                     }
 
                     if (newitemsavailable == true)
-                        if (NewItemArrivedEvent != null) NewItemArrivedEvent(onlyNewData);
+                        if (NewItemArrivedEvent != null) NewItemArrivedEvent(lastNewItemChannelIndex);
                 }
 
                 System.Threading.Thread.Sleep(1000);
@@ -402,7 +402,7 @@ namespace FeedChaser_core
         }
         public static void StopRefresherThread()
         {
-            refresherthread = false;
+            refresherrunning = false;
         }
 
 
