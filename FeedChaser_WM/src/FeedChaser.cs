@@ -666,7 +666,7 @@ namespace FeedChaser_WM
             NO.InitialDuration = 5;
             NO.Visible = true;
 
-            if (LED.Count >= 0) LED.SetLedStatus(0, (short)2);
+            if (LED.Count >= 0) LED.SetLedStatus(0, 2);
 
             SB.Text = LanguageManager.GetText("New items arrived!");
         }
@@ -725,8 +725,7 @@ namespace FeedChaser_WM
                 if (c != null)
                 {
                     this.MI_action.Enabled = false;
-                    string text = LanguageManager.GetText("Refreshing") + " " + c.Title;
-                    SB.Text = text;
+                    SB.Text = LanguageManager.GetText("Refreshing") + " " + c.Title;
                 }
             }
             catch (Exception) { }
@@ -989,8 +988,7 @@ namespace FeedChaser_WM
                 // valid position would throw here.
                 if (CB_channel.SelectedIndex >= 0 && LB.SelectedIndex >= 0)
                 {
-                    Channel current_channel = CurrentChannel;
-                    return (Item)current_channel.Items[LB.SelectedIndex];
+                    return (Item)CurrentChannel.Items[LB.SelectedIndex];
                 }
                 else return null;
             }
@@ -1072,7 +1070,7 @@ namespace FeedChaser_WM
             lastNewItemChannelIndex = -1;
 
             // This is the same LED index that NotifyNewItems sets, now given status 0.
-            if (LED.Count >= 0) LED.SetLedStatus(0, (short)0);
+            if (LED.Count >= 0) LED.SetLedStatus(0, 0);
             Activate();
         }
 

@@ -149,7 +149,7 @@ namespace FeedChaser_WM
 						StreamWriter sw=new StreamWriter(tmpfile,false,Encoding.Default);
 						sw.WriteLine(content);
 						sw.Close();
-						WEB.Navigate(new Uri("file://"+ConfigManager.dbpath+"current.html"));
+						WEB.Navigate(new Uri("file://"+tmpfile));
 					}
 					catch(Exception)
 					{

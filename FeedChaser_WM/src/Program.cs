@@ -55,7 +55,7 @@ namespace FeedChaser_WM {
             get {
                 NLED_COUNT_INFO count = new NLED_COUNT_INFO();
                 // Info id 0 asks for the LED count; the return flag is not checked.
-                bool returnVal = NLedGetDeviceInfo(0, ref count);
+                NLedGetDeviceInfo(0, ref count);
                 return count.cLeds;
             }
         }
@@ -66,7 +66,7 @@ namespace FeedChaser_WM {
             settingsInfo.LedNum = wLed;
             settingsInfo.OffOnBlink = wStatus;
             // Setting id 2 applies the off, on or blink state in OffOnBlink to LED wLed.
-            bool ret = NLedSetDevice(2, ref settingsInfo);
+            NLedSetDevice(2, ref settingsInfo);
         }
     }
 }

@@ -7,12 +7,7 @@ namespace FeedChaser_core
 	{
 		public static string GetFloatPointCharacter()
 		{
-			NumberFormatInfo nfi=CultureInfo.CurrentCulture.NumberFormat;
-			string dec=nfi.NumberDecimalSeparator;
-			string grp=nfi.NumberGroupSeparator;
-			string neg=nfi.NegativeSign;
-			
-			return dec;
+			return CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
 		}
 		/// <returns>
 		/// Convierte un valor real en un formato decimal que se le pase.

@@ -708,7 +708,7 @@ namespace FeedChaser_core
             // channel. With Refresher 30 and LastRefresh at 10:00, the channel becomes due at
             // 10:30. A channel that has never been refreshed keeps the 1977 sentinel date, so it
             // is due at once.
-            if ((DateTime.Now - this.LastRefresh).TotalMinutes >= (int)this.Refresher)
+            if ((DateTime.Now - this.LastRefresh).TotalMinutes >= this.Refresher)
                 return true;
             else
                 return false;
@@ -931,7 +931,7 @@ namespace FeedChaser_core
         {
             Random rand = new Random(DateTime.Now.Second);
 
-            string text = ni.Description.Substring(0);
+            string text = ni.Description;
 
             int imgpos = text.IndexOf("<img");
             while (imgpos >= 0)
@@ -996,7 +996,7 @@ namespace FeedChaser_core
                    ";" +
                    "'" + Core.PrepareForSave(this.Description) + "'" +
                    ";" +
-                   "'" + Core.PrepareForSave((double)this.Refresher) + "'" +
+                   "'" + Core.PrepareForSave(this.Refresher) + "'" +
                    ";" +
                    "'" + Core.PrepareForSave(this.NotifyOnNew) + "'" +
                    ";" +

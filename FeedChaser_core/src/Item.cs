@@ -49,7 +49,7 @@ namespace FeedChaser_core
         {
             // The fields after IsUnread are joined by ";" inside one quoted span, but the parser
             // splits on every ";", so they come back as separate tokens 4 to 7.
-            return "'ITEM';'" + Core.PrepareForSave(Title) + "';'" + Core.PrepareForSave(Link) + "';'" + Core.PrepareForSave(Description) + "';'" + Core.PrepareForSave(IsUnread) + ";" + Core.PrepareForSave(EnclosureURL) + ";" + Core.PrepareForSave(EnclosureType) + ";" + Core.PrepareForSave((double)EnclosureLength) + "'";
+            return "'ITEM';'" + Core.PrepareForSave(Title) + "';'" + Core.PrepareForSave(Link) + "';'" + Core.PrepareForSave(Description) + "';'" + Core.PrepareForSave(IsUnread) + ";" + Core.PrepareForSave(EnclosureURL) + ";" + Core.PrepareForSave(EnclosureType) + ";" + Core.PrepareForSave(EnclosureLength) + "'";
         }
 
         /// <summary>
