@@ -4,7 +4,6 @@ using System.Timers;
 using System.Collections;
 using System.Reflection;
 using System.IO;
-using System.Text;
 
 namespace FeedChaser_WM
 {
